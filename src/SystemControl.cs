@@ -1182,7 +1182,6 @@ namespace Executor
             finally
             {
                 svc.Dispose();
-                svc.Refresh();
             }
 
             if (nCounter <= 10)
@@ -1241,7 +1240,6 @@ namespace Executor
             finally
             {
                 svc.Dispose();
-                svc.Refresh();
             }
 
             if (nCounter <= 10)
