@@ -405,7 +405,6 @@ namespace Executor
 
                 if (arrayResult[2] != null && arrayResult[2] != "")
                 {
-                    nValue = Convert.ToInt32(arrayResult[1]);
                     SystemConfig.SetValue(reg_SMAddress, arrayResult[2]);
                 }
                 
