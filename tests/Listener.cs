@@ -36,6 +36,7 @@ namespace Executor.Tests
                     using (TcpClient client = m_listener.AcceptTcpClient())
                     using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.UTF8))
                     {
+                        client.ReceiveTimeout = 10000;
                         m_messages.Add(reader.ReadToEnd());
                     }
                 }

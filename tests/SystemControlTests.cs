@@ -19,8 +19,6 @@ namespace Executor.Tests
         static readonly string m_strTemp = Path.Combine(Path.GetTempPath(), "executor-tests-" + Process.GetCurrentProcess().Id);
         static readonly byte[] m_arrModel = new byte[200000];
         static readonly ManualResetEvent m_releaseSlow = new ManualResetEvent(false);
-        static readonly HttpListener m_updateServer = new HttpListener();
-        static string m_strUpdateServer;
 
         readonly Listener m_manager = new Listener(7995);
         readonly Listener m_notify = new Listener(4686);
@@ -31,45 +29,60 @@ namespace Executor.Tests
             Directory.CreateDirectory(m_strTemp);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(m_strTemp, "registry"));
             new Random(1).NextBytes(m_arrModel);
+        }
 
+        // An update server on a free port of 127.0.0.1, set as Updater\UpdateServer, until it is disposed.
+        static HttpListener StartUpdateServer()
+        {
             TcpListener freePort = new TcpListener(IPAddress.Loopback, 0);
             freePort.Start();
-            m_strUpdateServer = "http://127.0.0.1:" + ((IPEndPoint)freePort.LocalEndpoint).Port + "/";
+            string strUrl = "http://127.0.0.1:" + ((IPEndPoint)freePort.LocalEndpoint).Port + "/";
             freePort.Stop();
-            m_updateServer.Prefixes.Add(m_strUpdateServer);
-            m_updateServer.Start();
-            new Thread(ServeUpdates) { IsBackground = true }.Start();
+
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add(strUrl);
+            server.Start();
+            Registry.SetValue(Key(@"Executor\UX\Updater"), "UpdateServer", strUrl);
+            new Thread(() => ServeUpdates(server)) { IsBackground = true }.Start();
+            return server;
         }
 
         // Serves m_arrModel under any name but "Missing"; "Slow" waits halfway until m_releaseSlow is set.
-        static void ServeUpdates()
+        static void ServeUpdates(HttpListener server)
         {
-            while (true)
+            try
             {
-                HttpListenerContext context = m_updateServer.GetContext();
-                string strName = context.Request.Url.AbsolutePath.Trim('/');
-                try
+                while (server.IsListening)
                 {
-                    if (strName == "Missing")
+                    HttpListenerContext context = server.GetContext();
+                    string strName = context.Request.Url.AbsolutePath.Trim('/');
+                    try
                     {
-                        context.Response.StatusCode = 404;
+                        if (strName == "Missing")
+                        {
+                            context.Response.StatusCode = 404;
+                        }
+                        else
+                        {
+                            context.Response.ContentLength64 = m_arrModel.Length;
+                            int nHalf = m_arrModel.Length / 2;
+                            context.Response.OutputStream.Write(m_arrModel, 0, nHalf);
+                            context.Response.OutputStream.Flush();
+                            if (strName == "Slow")
+                                m_releaseSlow.WaitOne(10000);
+                            context.Response.OutputStream.Write(m_arrModel, nHalf, m_arrModel.Length - nHalf);
+                        }
+                        context.Response.Close();
                     }
-                    else
+                    catch (Exception)
                     {
-                        context.Response.ContentLength64 = m_arrModel.Length;
-                        int nHalf = m_arrModel.Length / 2;
-                        context.Response.OutputStream.Write(m_arrModel, 0, nHalf);
-                        context.Response.OutputStream.Flush();
-                        if (strName == "Slow")
-                            m_releaseSlow.WaitOne(10000);
-                        context.Response.OutputStream.Write(m_arrModel, nHalf, m_arrModel.Length - nHalf);
+                        // the client went away
                     }
-                    context.Response.Close();
                 }
-                catch (Exception)
-                {
-                    // the client went away
-                }
+            }
+            catch (Exception)
+            {
+                // the server was closed
             }
         }
 
@@ -80,7 +93,6 @@ namespace Executor.Tests
             Registry.SetValue(Key(@"Executor\UX\ServiceManager"), "Services", "MediaGateway#Mgmt");
             Registry.SetValue(Key(@"Executor\UX\ServiceManager"), "Path", "/opt/ServiceManager");
             Registry.SetValue(Key(@"Executor\UX\MediaGateway"), "SetupPath", Path.Combine(m_strTemp, "setup.sh"));
-            Registry.SetValue(Key(@"Executor\UX\Updater"), "UpdateServer", m_strUpdateServer);
             m_control.init();
         }
 
@@ -280,14 +292,17 @@ namespace Executor.Tests
             string strFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Update", "ModelA");
             File.Delete(strFile);
 
-            m_control.DoAction("/Updater_Execute #ModelA#Missing");
+            using (StartUpdateServer())
+            {
+                m_control.DoAction("/Updater_Execute #ModelA#Missing");
 
-            string strMsg = m_manager.Next();
-            Assert.StartsWith("/Updater_NOTIC_PROGRESS_DOWNLOAD #ModelA#", strMsg);
-            while (strMsg != null && strMsg.StartsWith("/Updater_NOTIC_PROGRESS_DOWNLOAD"))
-                strMsg = m_manager.Next();
-            Assert.Equal("/Updater_NOERROR #ModelA#", strMsg);
-            Assert.Equal("/Updater_MESSAGE_EE #Missing#2", m_manager.Next());
+                string strMsg = m_manager.Next();
+                Assert.StartsWith("/Updater_NOTIC_PROGRESS_DOWNLOAD #ModelA#", strMsg);
+                while (strMsg != null && strMsg.StartsWith("/Updater_NOTIC_PROGRESS_DOWNLOAD"))
+                    strMsg = m_manager.Next();
+                Assert.Equal("/Updater_NOERROR #ModelA#", strMsg);
+                Assert.Equal("/Updater_MESSAGE_EE #Missing#2", m_manager.Next());
+            }
             Assert.Equal(m_arrModel, File.ReadAllBytes(strFile));
         }
 
@@ -295,17 +310,20 @@ namespace Executor.Tests
         public void UpdaterStopReportsStoppedAndTakesNoFurtherModel()
         {
             m_releaseSlow.Reset();
-            m_control.DoAction("/Updater_Execute #Slow#ModelA");
-            Assert.StartsWith("/Updater_NOTIC_PROGRESS_DOWNLOAD #Slow#", m_manager.Next());
+            using (StartUpdateServer())
+            {
+                m_control.DoAction("/Updater_Execute #Slow#ModelA");
+                Assert.StartsWith("/Updater_NOTIC_PROGRESS_DOWNLOAD #Slow#", m_manager.Next());
 
-            m_control.DoAction("/Updater_StopFileDownload");
-            m_releaseSlow.Set();
+                m_control.DoAction("/Updater_StopFileDownload");
+                m_releaseSlow.Set();
 
-            string strMsg = m_manager.Next();
-            while (strMsg != null && strMsg.StartsWith("/Updater_NOTIC_PROGRESS_DOWNLOAD #Slow#"))
-                strMsg = m_manager.Next();
-            Assert.Equal("/Updater_MESSAGE_EE #Slow#3", strMsg);
-            Assert.Null(m_manager.Next(1000));
+                string strMsg = m_manager.Next();
+                while (strMsg != null && strMsg.StartsWith("/Updater_NOTIC_PROGRESS_DOWNLOAD #Slow#"))
+                    strMsg = m_manager.Next();
+                Assert.Equal("/Updater_MESSAGE_EE #Slow#3", strMsg);
+                Assert.Null(m_manager.Next(1000));
+            }
         }
 
         [Fact]
