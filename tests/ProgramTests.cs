@@ -1,9 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
+using CommonLib;
 using Xunit;
 
 namespace Executor.Tests
@@ -12,25 +11,16 @@ namespace Executor.Tests
     {
         static readonly string m_strRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
 
-        static void Send(string strCmd)
-        {
-            using (TcpClient client = new TcpClient())
-            {
-                client.Connect("127.0.0.1", 7996);
-                byte[] arrMsg = Encoding.UTF8.GetBytes(strCmd);
-                client.GetStream().Write(arrMsg, 0, arrMsg.Length);
-            }
-        }
-
         [Theory]
         [InlineData("/Kill Executor")]
         [InlineData("/Release Executor")]
         public void BuiltProgramTakesCommandsOn7996AndEnds(string strEndCmd)
         {
             string strRegistry = Path.Combine(Path.GetTempPath(), "executor-registry-" + Guid.NewGuid().ToString("N"));
-            foreach (string strFile in Directory.GetFiles(Path.Combine(m_strRoot, "stubs", "registry"), "*", SearchOption.AllDirectories))
+            string strStubRegistry = Path.Combine(m_strRoot, "stubs", "registry");
+            foreach (string strFile in Directory.GetFiles(strStubRegistry, "*", SearchOption.AllDirectories))
             {
-                string strTarget = strRegistry + strFile.Substring(Path.Combine(m_strRoot, "stubs", "registry").Length);
+                string strTarget = strRegistry + strFile.Substring(strStubRegistry.Length);
                 Directory.CreateDirectory(Path.GetDirectoryName(strTarget));
                 File.Copy(strFile, strTarget);
             }
@@ -45,23 +35,11 @@ namespace Executor.Tests
             {
                 try
                 {
-                    for (int i = 0; ; i++)
-                    {
-                        try
-                        {
-                            Send("/StartService #Mgmt#");
-                            break;
-                        }
-                        catch (SocketException)
-                        {
-                            if (i == 100)
-                                throw;
-                            Thread.Sleep(100);
-                        }
-                    }
+                    for (int i = 0; i < 100 && !TCPConnection.SendTCPMessage("127.0.0.1", 7996, "/StartService #Mgmt#"); i++)
+                        Thread.Sleep(100);
                     Assert.Equal("/StartService #Mgmt", notify.Next());
 
-                    Send(strEndCmd);
+                    Assert.True(TCPConnection.SendTCPMessage("127.0.0.1", 7996, strEndCmd));
                     Assert.True(executor.WaitForExit(10000));
                 }
                 finally
