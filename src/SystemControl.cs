@@ -1183,7 +1183,7 @@ namespace Executor
                 svc.Dispose();
             }
 
-            if (nCounter <= 10)
+            if (nCounter < 10)
             {
                 return true;
             }
@@ -1241,7 +1241,7 @@ namespace Executor
                 svc.Dispose();
             }
 
-            if (nCounter <= 10)
+            if (nCounter < 10)
             {
                 return true;
             }
