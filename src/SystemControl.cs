@@ -727,10 +727,10 @@ namespace Executor
             // GetSystemInfo returns an eunm
             switch (infoSys.wProcessorArchitecture)
             {
-                case 0:
+                case PROCESSOR_ARCHITECTURE_INTEL:
                     return Platform.X86;
-                case 6:
-                case 9:
+                case PROCESSOR_ARCHITECTURE_IA64:
+                case PROCESSOR_ARCHITECTURE_AMD64:
                     return Platform.X64;
                 default:
                     return Platform.Unknown;
