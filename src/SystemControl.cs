@@ -207,9 +207,7 @@ namespace Executor
             Microsoft.Win32.RegistryKey subkey = null;
             try
             {
-                string subKeyPath = null;
-
-                subKeyPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+                string subKeyPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
                 if (mode == System.ServiceProcess.ServiceStartMode.Automatic)
                 {
                     string strRegVal = "";
@@ -248,8 +246,6 @@ namespace Executor
         /// <returns></returns>
         public bool SetServiceStartMode(System.ServiceProcess.ServiceStartMode svcStartMode)
         {
-            bool retValue = false;
-
             string service = m_watchService.m_strWatchService;//서비스명변수               
             try
             {
@@ -273,7 +269,7 @@ namespace Executor
                     return true;
                 }
 
-                return retValue;
+                return false;
             }
             catch (System.Exception e)
             {
@@ -464,13 +460,13 @@ namespace Executor
                 if (arrayResult[0] != null && arrayResult[0] != "")
                 {
                     nValue = Convert.ToInt32(arrayResult[0]);
-                    CommUtil.SetRegValue("Mgmt\\SMPort", (object)nValue);
+                    CommUtil.SetRegValue("Mgmt\\SMPort", nValue);
                 }
 
                 if (arrayResult[1] != null && arrayResult[1] != "")
                 {
                     nValue = Convert.ToInt32(arrayResult[1]);
-                    CommUtil.SetRegValue("Mgmt\\SMSSLPort", (object)nValue);
+                    CommUtil.SetRegValue("Mgmt\\SMSSLPort", nValue);
                 }
             }
             else if (strCmd == "/Release Executor")
@@ -517,7 +513,7 @@ namespace Executor
                 string strParsing = strCmd.Replace("/Change_Sync_Time", "").Trim();
                 string[] arrayResult = strParsing.Split('#');
 
-                Set_SpecialPollInterval_RegValue("SpecialPollInterval", (object)Convert.ToInt32(arrayResult[1]));
+                Set_SpecialPollInterval_RegValue("SpecialPollInterval", Convert.ToInt32(arrayResult[1]));
             }
             #endregion
             else if (strCmd.IndexOf("/DeleteNTP") >= 0)   //NTP Server 삭제 루틴
@@ -585,17 +581,17 @@ namespace Executor
                 string strParsing = strCmd.Replace("/Sync_SetEveryThing", "").Trim();
                 string[] arrayResult = strParsing.Split('#');
 
-                Set_SpecialPollInterval_RegValue("SpecialPollInterval", (object)Convert.ToInt32(arrayResult[1]));
+                Set_SpecialPollInterval_RegValue("SpecialPollInterval", Convert.ToInt32(arrayResult[1]));
 
                 if (arrayResult[2].Equals("True") || arrayResult[2].Equals("true") || arrayResult[2].Equals("TRUE"))
                 {
-                    Set_W32Time_Config_RegValue("AnnounceFlags", (object)5);
-                    Set_W32Time_NTPSERVER_RegValue("Enabled", (object)1);
+                    Set_W32Time_Config_RegValue("AnnounceFlags", 5);
+                    Set_W32Time_NTPSERVER_RegValue("Enabled", 1);
                 }
                 else
                 {
-                    Set_W32Time_Config_RegValue("AnnounceFlags", (object)10);
-                    Set_W32Time_NTPSERVER_RegValue("Enabled", (object)0);
+                    Set_W32Time_Config_RegValue("AnnounceFlags", 10);
+                    Set_W32Time_NTPSERVER_RegValue("Enabled", 0);
                 }
 
                 if (arrayResult[3].Equals("True") || arrayResult[3].Equals("true") || arrayResult[3].Equals("TRUE"))
@@ -747,9 +743,7 @@ namespace Executor
         {
             try
             {
-                string subKeyPath = null;
-
-                subKeyPath = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\W32Time\TimeProviders\NtpClient";
+                string subKeyPath = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\W32Time\TimeProviders\NtpClient";
 
                 Registry.SetValue(subKeyPath, strName, nValue);
             }
@@ -771,8 +765,7 @@ namespace Executor
         {
             try
             {
-                string subKeyPath = null;
-                subKeyPath = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\W32Time\Parameters";
+                string subKeyPath = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\W32Time\Parameters";
 
                 Registry.SetValue(subKeyPath, strName, nValue);
             }
@@ -795,9 +788,7 @@ namespace Executor
         {
             try
             {
-                string subKeyPath = null;
-
-                subKeyPath = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\W32Time\Config";
+                string subKeyPath = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\W32Time\Config";
 
                 Registry.SetValue(subKeyPath, strName, nValue);
             }
@@ -819,9 +810,7 @@ namespace Executor
         {
             try
             {
-                string subKeyPath = null;
-
-                subKeyPath = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\W32Time\TimeProviders\NTPServer";
+                string subKeyPath = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\W32Time\TimeProviders\NTPServer";
 
                 Registry.SetValue(subKeyPath, strName, nValue);
             }
