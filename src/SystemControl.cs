@@ -326,11 +326,11 @@ namespace Executor
                 strTemp = strParsing.Split('#');//StartService 서비스명#
                 if (strTemp[0] != null)
                 {
-                    for (int m_nIndex = 0; m_nIndex < m_lstBaseService.Count; m_nIndex++)
+                    for (int nIndex = 0; nIndex < m_lstBaseService.Count; nIndex++)
                     {
-                        if (m_lstBaseService[m_nIndex].GetServiceName == strTemp[0])
+                        if (m_lstBaseService[nIndex].GetServiceName == strTemp[0])
                         {
-                            ThreadPool.QueueUserWorkItem(StartService, m_lstBaseService[m_nIndex]);
+                            ThreadPool.QueueUserWorkItem(StartService, m_lstBaseService[nIndex]);
 
                             // iPOLiS 서비스가 시작되었다고 통지.
                             TCPConnection.SendTCPMessage("127.0.0.1", 4686, "/StartService #" + strTemp[0]);
@@ -349,11 +349,11 @@ namespace Executor
                 strTemp = strParsing.Split('#');//StopService 서비스명#
                 if (strTemp[0] != null)
                 {
-                    for (int m_nIndex = 0; m_nIndex < m_lstBaseService.Count; m_nIndex++)
+                    for (int nIndex = 0; nIndex < m_lstBaseService.Count; nIndex++)
                     {
-                        if (m_lstBaseService[m_nIndex].GetServiceName == strTemp[0])
+                        if (m_lstBaseService[nIndex].GetServiceName == strTemp[0])
                         {
-                            ThreadPool.QueueUserWorkItem(StopService, m_lstBaseService[m_nIndex]);
+                            ThreadPool.QueueUserWorkItem(StopService, m_lstBaseService[nIndex]);
 
                             // iPOLiS 서비스가 중지되었다고 통지.
                             TCPConnection.SendTCPMessage("127.0.0.1", 4686, "/StopService #" + strTemp[0]);
@@ -373,11 +373,11 @@ namespace Executor
                 if (strTemp[0] == null)
                     return;
 
-                for (int m_nIndex = 0; m_nIndex < m_lstBaseService.Count; m_nIndex++)
+                for (int nIndex = 0; nIndex < m_lstBaseService.Count; nIndex++)
                 {
-                    if (m_lstBaseService[m_nIndex].GetServiceName == strTemp[0])
+                    if (m_lstBaseService[nIndex].GetServiceName == strTemp[0])
                     {
-                        m_lstBaseService[m_nIndex].ExecuteSetupDialog();
+                        m_lstBaseService[nIndex].ExecuteSetupDialog();
                     }
                 }
             }
