@@ -618,18 +618,18 @@ namespace Executor
         #endregion
 
         #region * NTP Server 관련 동기화 START
-        private void StartSyncTime(object NTPServerName1)
+        private void StartSyncTime(object objNTPServer)
         {
-            TimeSync.NTPClient nptClient;
+            TimeSync.NTPClient ntpClient;
             try
             {
-                nptClient = new TimeSync.NTPClient(NTPServerName1.ToString());
+                ntpClient = new TimeSync.NTPClient(objNTPServer.ToString());
                 while (true)
                 {
                     if (flag_Sync)
-                        nptClient.Connect(true); //시간 변경
+                        ntpClient.Connect(true); //시간 변경
                     else
-                        nptClient.Connect(false);
+                        ntpClient.Connect(false);
                     DateTime dtTime = DateTime.Now;
 
                     CommUtil.SetRegValue("ServiceManager\\LastNTPSync", dtTime.ToString("yyyy-MM-dd HH:mm:ss"));
@@ -647,7 +647,7 @@ namespace Executor
                 SystemControl.SendMessageToServiceManager("/Result_Fail_Sync #" + dtTime);
                 return;
             }
-            Console.Write(nptClient.ToString());
+            Console.Write(ntpClient.ToString());
         }
 
 
@@ -668,8 +668,8 @@ namespace Executor
         {
             try
             {
-                string strChackCount = strPathName.Substring(strPathName.LastIndexOf("\\") + 1);
-                string strFileName = strChackCount.Substring(0, strChackCount.LastIndexOf("."));
+                string strFileNameExt = strPathName.Substring(strPathName.LastIndexOf("\\") + 1);
+                string strFileName = strFileNameExt.Substring(0, strFileNameExt.LastIndexOf("."));
 
                 Process[] proc = Process.GetProcessesByName(strFileName);
 
