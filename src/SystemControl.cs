@@ -847,27 +847,27 @@ namespace Executor
             }
         }
 
-        public void SetNTPServer_ToComboBox()
+        public void ReadNTPServers()
         {
             string subkey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\DateTime\Servers"; //설정할 Value가 있는 경로
-            Microsoft.Win32.RegistryKey currentUserKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subkey, false);
+            Microsoft.Win32.RegistryKey serversKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subkey, false);
 
             int nCountNTP = 0;
             m_nNTPmin = -100;
 
-            System.Collections.SortedList listBoxNTP = new System.Collections.SortedList();
+            System.Collections.SortedList sortedNTP = new System.Collections.SortedList();
 
             NTPServerName.Clear();
-            listBoxNTP.Clear();
+            sortedNTP.Clear();
 
             try
             {
                 #region NTP Server 읽어들이기
 
-                if (currentUserKey == null)
+                if (serversKey == null)
                     return;
 
-                string[] names = currentUserKey.GetValueNames();
+                string[] names = serversKey.GetValueNames();
 
                 // 기본 101, 그래서 20012 에러를 내는거였음.
                 //     (0을 입력하면 안된다는 것,-1부터 시작하겠다면 시작 자체가 0이 되면 안되는 것)     
@@ -897,11 +897,11 @@ namespace Executor
                     if (names[i] == "")
                     {
                         nNTP_Server_Length = nNTP_Server_Length - 1;
-                        m_strSelectedNTPServer = currentUserKey.GetValue(names[i]).ToString();
+                        m_strSelectedNTPServer = serversKey.GetValue(names[i]).ToString();
                     }
                     else
                     {
-                        listBoxNTP.Add(names[i], currentUserKey.GetValue(names[i]));
+                        sortedNTP.Add(names[i], serversKey.GetValue(names[i]));
                         nCountNTP++;
                     }
                 }
@@ -909,13 +909,13 @@ namespace Executor
 
 
                 int j = 0;
-                if (listBoxNTP != null)
+                if (sortedNTP != null)
                 {
-                    for (int i = 0; i < listBoxNTP.Count; i++)
+                    for (int i = 0; i < sortedNTP.Count; i++)
                     {
 
 
-                        Object itNTP = listBoxNTP[(m_nNTPmin + i).ToString()];
+                        Object itNTP = sortedNTP[(m_nNTPmin + i).ToString()];
 
                         string itemData;
 
@@ -940,11 +940,11 @@ namespace Executor
             }
             finally
             {
-                if (currentUserKey != null)
+                if (serversKey != null)
                 {
-                    currentUserKey.Close();
-                    currentUserKey.Dispose();
-                    currentUserKey = null;
+                    serversKey.Close();
+                    serversKey.Dispose();
+                    serversKey = null;
                 }
             }
         }
@@ -954,11 +954,11 @@ namespace Executor
         /// <param name="strServerName">입력된 NTP 서버 이름</param>
         private void DeleteNTPServer(string strServerName)
         {
-            RegistryKey currentUserKey = null;
+            RegistryKey serversKey = null;
 
             try
             {
-                SetNTPServer_ToComboBox();
+                ReadNTPServers();
 
                 int nSelectedIndex = -100;
                 if (! int.TryParse(m_strSelectedNTPServer, out nSelectedIndex)  )
@@ -969,16 +969,16 @@ namespace Executor
                 nSelectedIndex = -100;
 
                 string subkey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\DateTime\Servers"; //설정할 Value가 있는 경로
-                currentUserKey = Registry.LocalMachine.OpenSubKey(subkey, true);
+                serversKey = Registry.LocalMachine.OpenSubKey(subkey, true);
 
-                if (currentUserKey == null)
+                if (serversKey == null)
                     return;
 
                 #region 현재 모든 Value 삭제
                 
                 for (int i = 0; i < (NTPServerName.Count); i++)
                 {
-                    currentUserKey.DeleteValue((i + m_nNTPmin).ToString());
+                    serversKey.DeleteValue((i + m_nNTPmin).ToString());
                 }
 
                 #endregion
@@ -1024,11 +1024,11 @@ namespace Executor
             }
             finally
             {
-                if (currentUserKey != null)
+                if (serversKey != null)
                 {
-                    currentUserKey.Close();
-                    currentUserKey.Dispose();
-                    currentUserKey = null;
+                    serversKey.Close();
+                    serversKey.Dispose();
+                    serversKey = null;
                 }
             }
         }
@@ -1042,7 +1042,7 @@ namespace Executor
         /// <returns></returns>
         private bool AddNTPServer(string name)
         {
-            SetNTPServer_ToComboBox();
+            ReadNTPServers();
 
             //기존 입력된 NTP Server와 비교하여
             for (int i = 0; i < NTPServerName.Count; i++)
@@ -1057,7 +1057,7 @@ namespace Executor
 
             //입력된 Value가 없으면 추가한다.
             string subkey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\DateTime\Servers"; //설정할 Value가 있는 경로
-            RegistryKey currentUserKey = Registry.LocalMachine.OpenSubKey(subkey, false);
+            RegistryKey serversKey = Registry.LocalMachine.OpenSubKey(subkey, false);
 
             try
             {
@@ -1078,11 +1078,11 @@ namespace Executor
             }
             finally
             {
-                if (currentUserKey != null)
+                if (serversKey != null)
                 {
-                    currentUserKey.Close();
-                    currentUserKey.Dispose();
-                    currentUserKey = null;
+                    serversKey.Close();
+                    serversKey.Dispose();
+                    serversKey = null;
                 }
             }
         }
@@ -1094,16 +1094,16 @@ namespace Executor
         public  void SetNTPServerIndex(string number)
         {
             string subkey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\DateTime\Servers"; //설정할 Value가 있는 경로
-            RegistryKey currentUserKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subkey, false);
+            RegistryKey serversKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subkey, false);
 
             string subkey2 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\DateTime\Servers"; //설정할 Value가 있는 경로
 
             try
             {
-                if (currentUserKey == null)
+                if (serversKey == null)
                     return;
 
-                string[] names = currentUserKey.GetValueNames();
+                string[] names = serversKey.GetValueNames();
 
                 for (int i = 0; i < (names.Length); i++)
                 {
@@ -1120,11 +1120,11 @@ namespace Executor
             }
             finally
             {
-                if (currentUserKey != null)
+                if (serversKey != null)
                 {
-                    currentUserKey.Close();
-                    currentUserKey.Dispose();
-                    currentUserKey = null;
+                    serversKey.Close();
+                    serversKey.Dispose();
+                    serversKey = null;
                 }
             }
         
